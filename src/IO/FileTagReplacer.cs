@@ -42,6 +42,22 @@ namespace Quarelix.Core.IO
                 this.htSpecialFolders = htSpecialFolders;
         }
 
+        /// <summary>
+        ///   One T for each special folder that exists on this computer, in SpecialFolder's order
+        /// </summary>
+        public List<T> GetSpecialFolders<T>() where T : SpecialFolder, new()
+        {
+            List<T> list = new List<T>();
+            foreach (DictionaryEntry de in htSpecialFolders)
+            {
+                string path = de.Value as string;
+                if (!string.IsNullOrEmpty(path) && Directory.Exists(path))
+                    list.Add(new T() { KeyName = (string)de.Key, FolderPath = path });
+            }
+            list.Sort();
+            return list;
+        }
+
         // substitute any special folder in this.htSpecialFolders with its tag ("<WorkingDir>")
         public string RevertPath(string filename) 
         {
@@ -327,7 +343,8 @@ namespace Quarelix.Core.IO
             ht["Company"] = a.CompanyName;
             ht["Product"] = a.ProductName;
             ht["TempFolder"] = TrimSlash(Path.GetTempPath());
-            ht["SystemRoot"] = TrimSlash(Path.GetPathRoot(Environment.SystemDirectory));
+            if (!string.IsNullOrEmpty(Environment.SystemDirectory))
+                ht["SystemRoot"] = TrimSlash(Path.GetPathRoot(Environment.SystemDirectory));
             ht["WorkingDir"] = TrimSlash(Directory.GetCurrentDirectory());
 
             htDefaultSpecialFolders = ht;

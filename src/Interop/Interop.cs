@@ -4,12 +4,12 @@ namespace Quarelix.Core.Interop
 {
     public class Interop
     {
-        internal object Get(object obj, String property, object[] args = null)
+        internal object Get(object obj, String property, params object[] args)
         {
             return Get<object>(obj, property, args);
         }
 
-        internal T Get<T>(object obj, String property, object[] args = null)
+        internal T Get<T>(object obj, String property, params object[] args)
         {
             if (obj == null)
                 throw new ObjectDisposedException(property);

@@ -22,8 +22,11 @@ namespace Quarelix.Core.Net
 			return invariantServerName;
 		}
 
+		private static readonly bool IsWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+
 		private static PipeSecurity CreatePipeSecurity()
 		{
+			if (!IsWindows) return null;
 			SecurityIdentifier user = WindowsIdentity.GetCurrent().User;
 			PipeSecurity pipeSecurity = new PipeSecurity();
 			pipeSecurity.SetOwner(user);
@@ -33,6 +36,7 @@ namespace Quarelix.Core.Net
 
 		private static void CheckServerOwner(PipeStream pipe)
 		{
+			if (!IsWindows) return;
 			SecurityIdentifier owner = (SecurityIdentifier)pipe.GetAccessControl().GetOwner(typeof(SecurityIdentifier));
 			if (owner == null || !owner.Equals(WindowsIdentity.GetCurrent().User))
 				throw new UnauthorizedAccessException("Pipe server is owned by another user.");
@@ -119,7 +123,8 @@ namespace Quarelix.Core.Net
 						
 						sw.WriteLine(guid);
 						sw.Flush();
-						pipeServer.WaitForPipeDrain();
+						if (IsWindows)
+							pipeServer.WaitForPipeDrain();
 
 						args = sr.ReadLine();
 

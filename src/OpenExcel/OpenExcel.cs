@@ -105,7 +105,7 @@ Direct opens the files using completely separate Excel.exe and OpenExcel process
 		ToolStripMenuItem miExit = new ToolStripMenuItem("E&xit");
 		bool cancelExit = true;
 
-		Font font = new Font(FontFamily.GenericMonospace, 8F);
+		System.Drawing.Font font = new System.Drawing.Font(FontFamily.GenericMonospace, 8F);
 		RichTextBox rtb = new RichTextBox() { Dock = DockStyle.Fill, ReadOnly = true, DetectUrls = false,
 			BorderStyle = BorderStyle.None, WordWrap = true, Text = COMMANDS };
 

@@ -4,6 +4,8 @@
  * editability, the CSV delimiter, the recent-files menu and auto-close timing. Each public field
  * carries an Arg attribute and holds the default that applies when its option is not given.
  */
+using System;
+using System.IO;
 using Quarelix.Core.Utils;
 
 namespace OpenExcel
@@ -101,5 +103,32 @@ namespace OpenExcel
         /// </summary>
         [Arg(new string[] { "Log" }, false, ',', null)]
         public string LogFile = null;
+
+        /// <summary>
+        /// Combines each relative file with the -Folder value before it. ParseArgs calls this, so the
+        /// client and the listener both open the combined paths.
+        /// </summary>
+        public override void Validate()
+        {
+            // resolve folder/file
+            string folder = "";
+            int iFile = 0;
+            for (int i=0; i<ArgEntries.Count; i++)
+            {
+                ArgEntry entry = ArgEntries[i];
+                if (string.Compare(entry.ArgName, "Folder", true) == 0)
+                    folder = entry.TextValue;
+                else if (String.Compare(entry.ArgName, "File", true) == 0 || String.Compare(entry.ArgName, "Files", true) == 0)
+                {
+                    for (int j = 0; j < entry.Length; j++)
+                    {
+                        string file = Files[iFile];
+                        if (!String.IsNullOrWhiteSpace(folder) && file.IndexOf(':') == -1 && !file.StartsWith(@"\\"))
+                            Files[iFile] = Path.Combine(folder, file);
+                        iFile++;
+                    }
+                }
+            }
+        }
     }
 }

@@ -57,26 +57,6 @@ namespace OpenExcel
 				logFile = new LogFile(sLogFilepath);
 			}
 
-			// resolve folder/file
-			string folder = "";
-			int iFile = 0;
-			for (int i=0; i<argsx.ArgEntries.Count; i++)
-			{
-				ArgEntry entry = argsx.ArgEntries[i];
-				if (string.Compare(entry.ArgName, "Folder", true) == 0)
-					folder = entry.TextValue;
-				else if (String.Compare(entry.ArgName, "File", true) == 0 || String.Compare(entry.ArgName, "Files", true) == 0)
-				{
-					for (int j = 0; j < entry.Length; j++)
-					{
-						string file = argsx.Files[iFile];
-						if (!String.IsNullOrWhiteSpace(folder) && file.IndexOf(':') == -1 && !file.StartsWith(@"\\"))
-							argsx.Files[iFile] = Path.Combine(folder, file);
-						iFile++;
-					}
-				}
-			}
-
 			if (argsx.Files.Length > 0 && !File.Exists(argsx.Files[0]))
 			{
 				MessageBox2.Show("File '" + argsx.Files[0] + "' does not exist.", Application.ProductName, 10000, "Close");

@@ -683,7 +683,7 @@ namespace Quarelix.Core.UI
         static MessageBox2()
         {
             var nw = new NativeWindow();
-            nw.CreateHandle(new CreateParams());
+            nw.CreateHandle(new CreateParams() { Caption = "" });
             nw.ReleaseHandle();
         }
 

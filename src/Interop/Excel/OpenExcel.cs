@@ -15,7 +15,7 @@ namespace Quarelix.Core.Interop.Excel
 
     public Excel()
     {
-      Type t = Type.GetTypeFromProgID("Excel.Application");
+      Type t = Type.GetType("Excel.Application, Excel") ?? Type.GetTypeFromProgID("Excel.Application");
       if (t == null) throw new ArgumentException("Excel is not installed (Excel.Application is not found)");
       app = Activator.CreateInstance(t);
     }
@@ -142,7 +142,8 @@ namespace Quarelix.Core.Interop.Excel
       if (app != null)
       {
         Call(app, "Quit");
-        System.Runtime.InteropServices.Marshal.ReleaseComObject(app);
+        if (System.Runtime.InteropServices.Marshal.IsComObject(app))
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(app);
         app = null;
       }
     }
@@ -890,7 +891,8 @@ namespace Quarelix.Core.Interop.Excel
       bool? RouteWorkbook = null)
     {
       xl.Call(obj, "Close", SaveChanges, Filename, RouteWorkbook);
-      System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
+      if (System.Runtime.InteropServices.Marshal.IsComObject(obj))
+        System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
       obj = null;
 
       if (sheets != null)

@@ -89,7 +89,8 @@ namespace Quarelix.Core.Interop.Excel
 			if (obj != null)
 			{
 				CloseAll(false, false);
-				Marshal.ReleaseComObject(obj);
+				if (Marshal.IsComObject(obj))
+					Marshal.ReleaseComObject(obj);
 				obj = null;
 			}
 		}

@@ -1,0 +1,9 @@
+namespace Quarelix.Core.Interop.Excel
+{
+	//
+	// Summary:
+	//     Specifies the type of a chart.
+	public enum XlChartType
+	{
+	}
+}

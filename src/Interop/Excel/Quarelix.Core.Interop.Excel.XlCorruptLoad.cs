@@ -1,0 +1,9 @@
+namespace Quarelix.Core.Interop.Excel
+{
+	//
+	// Summary:
+	//     Specifies how a corrupt workbook is loaded.
+	public enum XlCorruptLoad
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Quarelix.Core.Interop.Excel
+{
+	//
+	// Summary:
+	//     Specifies a theme color.
+	public enum XlThemeColor
+	{
+	}
+}

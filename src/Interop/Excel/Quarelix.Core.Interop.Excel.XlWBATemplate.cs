@@ -1,0 +1,9 @@
+namespace Quarelix.Core.Interop.Excel
+{
+	//
+	// Summary:
+	//     Specifies the type of workbook to create.
+	public enum XlWBATemplate
+	{
+	}
+}
