@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 gcc -shared -fPIC -Wl,-soname,libuser32.so -o stubs/user32/libuser32.so stubs/user32/user32.c
-dotnet build stubs/Excel/Excel.csproj
+# the tests reference the program and the Excel stand-in, so this builds all three
 dotnet build tests/OpenExcel.Tests/OpenExcel.Tests.csproj
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')
 LD_PRELOAD="$PWD/stubs/user32/libuser32.so" xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
