@@ -224,6 +224,8 @@ namespace Quarelix.Core.IO
                     }
                     sb.Append("\n" + file.FullName);
                 }
+                if (found != null)
+                    break;
             }
             if (throwException && found == null)
                 throw new ArgumentException(sb.ToString());

@@ -161,6 +161,8 @@ namespace Quarelix.Core.IO
                     threadTryAgain.IsBackground = true;
                     threadTryAgain.Start(this);
                 }
+                else
+                    throw; // TryAgain keeps the queue and tries again
             }
         }
 

@@ -563,7 +563,10 @@ namespace Quarelix.Core.UI
 
             static void ApplyValues(MData md)
             {
+                if (!md.Activated)
+                    DoPlacement(md.CustomControls, md._hwndDialog, md.Buttons, true);
                 ApplyCustomButtonText(md);
+                DoPlacement(md.CustomControls, md._hwndDialog, md.Buttons, false);
                 StartCountdownTimer(md);
                 ActivateDialogWindow(md);
             }
@@ -601,10 +604,6 @@ namespace Quarelix.Core.UI
                         var s = md.defaultButtonText ?? (md.defaultButtonText = GetWindowTitle(md._hDefaultButton));
                         SetWindowText(md._hDefaultButton, s + " " + md.secondsRemaining + "s");
                     }
-
-                    var cc = md.CustomControls;
-                    var buttons = md.Buttons;
-                    DoPlacement(cc, md._hwndDialog, buttons, false);
                 }
             }
 

@@ -735,7 +735,6 @@ namespace Quarelix.Core.Utils
             var comparison = StringComparison.InvariantCultureIgnoreCase;
             s = Replace(s, "&nbsp;", " ", comparison);
             s = Replace(s, "&quot;", "\"", comparison);
-            s = Replace(s, "&amp;", "&", comparison);
             s = Replace(s, "&gt;", ">", comparison);
             s = Replace(s, "&lt;", "<", comparison);
 
@@ -783,7 +782,8 @@ namespace Quarelix.Core.Utils
             }
 
             sb.Append(s.Substring(pos));
-            return sb.ToString();
+            // "&amp;" comes last, so that what it gives is not decoded again
+            return Replace(sb.ToString(), "&amp;", "&", comparison);
         }
 
         /// <summary>

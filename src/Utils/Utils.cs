@@ -339,6 +339,7 @@ public static class CLArgs
         for (int j = 0; j < textValues.Length; j++)
         {
           string textValue = textValues[j];
+          argName1 = entries.First(x => j < x.StartIndex + x.Length).ArgName;
 
           if (mtype.IsValueType)
           {
@@ -470,7 +471,7 @@ public static class CLArgs
     catch (Exception e)
     {
       // ArgumentExceptions pass through unchanged. Anything else is wrapped with argName1, which
-      // holds the name from the last token read.
+      // holds the name, as typed, of the argument whose value failed.
       if (e is ArgumentException)
         throw;
       throw new ArgumentException("There was a problem with one of the command line arguments: " + argName1, e);
@@ -533,11 +534,9 @@ public static class DateTimeEx
 
       if (string.Compare(formatAry[0], "epoch", true) == 0 || string.Compare(formatAry[0], "unix", true) == 0)
       {
-        // Adds 7 hours when the date falls in daylight saving time and 8 otherwise, then counts
-        // seconds from EPOCH. "unix:f3" prints three decimals, and the default f0 prints whole
-        // seconds.
-        int offsetHours = date.IsDaylightSavingTime() ? 7 : 8;
-        date = date.AddHours(offsetHours);  // need this when getting the timestamp "as if" in UTC
+        // Shifts the date by this machine's offset from UTC for that date, then counts seconds
+        // from EPOCH. "unix:f3" prints three decimals, and the default f0 prints whole seconds.
+        date = date.ToUniversalTime();  // need this when getting the timestamp "as if" in UTC
         TimeSpan span = date - EPOCH;
         double seconds = span.TotalSeconds;
         string format2 = (formatAry.Length > 1 ? formatAry[1] : "f0");
@@ -557,12 +556,15 @@ public static class ExcelUtils
   static readonly char[] Base26 = "ABCDEFGHIJKLMNOPQRSTUVWXYZ".ToCharArray();
 
   /// <summary>
-  /// The letters form plain base 26 with A as zero: 0 gives "A", 25 gives "Z", 26 gives "BA" and 27
-  /// gives "BB".
+  /// The letters of Excel's columns: 0 gives "A", 25 gives "Z", 26 gives "AA", 27 gives "AB", 701
+  /// gives "ZZ" and 702 gives "AAA".
   /// </summary>
   public static string ToLetters(int colIndexBase0)
   {
-    return IntToString(colIndexBase0, Base26);
+    string letters = "";
+    for (int n = colIndexBase0 + 1; n > 0; n = (n - 1) / Base26.Length)
+      letters = Base26[(n - 1) % Base26.Length] + letters;
+    return letters;
   }
 
   public static string IntToString(int value, char[] baseChars)
@@ -593,15 +595,22 @@ public static class ExcelUtils
     return new string(sb);
   }
 
+  /// <summary>
+  /// The inverse of ToLetters: "A" gives 0, "Z" gives 25, "AA" gives 26 and "AAA" gives 702.
+  /// </summary>
   public static int ToIndex(string letters)
   {
-    return StringToInt(letters, Base26);
+    int index = 0;
+    foreach (char c in letters)
+      index = index * Base26.Length + StringToInt(c.ToString(), Base26) + 1;
+    return index - 1;
   }
 
   /// <summary>
   /// Reads digits right to left, multiplying the place value by the base each step. For example,
-  /// "BA" gives 0·1 + 1·26 = 26. A character not in baseChars, including a lowercase letter, counts
-  /// as the base length.
+  /// with A to Z as the digits, "BA" gives 0·1 + 1·26 = 26 (plain base 26, not Excel's column
+  /// letters: see ToIndex). A character not in baseChars, including a lowercase letter, counts as
+  /// the base length.
   /// </summary>
   public static int StringToInt(string letters, char[] baseChars)
   {

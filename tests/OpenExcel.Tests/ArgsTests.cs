@@ -50,6 +50,13 @@ namespace OpenExcel.Tests
         }
 
         [Fact]
+        public void ParseArgs_ABadValueIsBlamedOnItsOwnArgument()
+        {
+            var e = Assert.Throws<ArgumentException>(() => CLArgs.ParseArgs<OpenExcelFileArgs>(new[] { "-closeseconds:soon", "-Direct" }));
+            Assert.Equal("There was a problem with one of the command line arguments: closeseconds", e.Message);
+        }
+
+        [Fact]
         public void Folder_AppliesToTheRelativeFilesAfterIt()
         {
             var args = CLArgs.ParseArgs<OpenExcelFileArgs>(new[] { "-File:first.csv", "-Folder:/d1", "-File:a.csv|/abs/b.csv",

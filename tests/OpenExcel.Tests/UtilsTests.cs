@@ -87,5 +87,70 @@ namespace OpenExcel.Tests
             Assert.DoesNotContain("<", path);
             Assert.Contains(FileUtil.GetSpecialFolders<SpecialFolder>(), f => f.KeyName == "TempFolder");
         }
+
+        [Fact]
+        public void ToString_UnixTagIsSecondsSinceTheEpochInUtc()
+        {
+            var utc = new DateTime(2026, 7, 1, 12, 0, 0, DateTimeKind.Utc);
+            Assert.Equal("/logs/1782907200.txt", FileUtil.toString("/logs/<unix>.txt", utc.ToLocalTime()));
+        }
+
+        [Fact]
+        public void ExcelColumnLetters_GoFromZToAAAndFromZZToAAA()
+        {
+            foreach (var (index, letters) in new[] { (0, "A"), (25, "Z"), (26, "AA"), (27, "AB"), (701, "ZZ"), (702, "AAA") })
+            {
+                Assert.Equal(letters, ExcelUtils.ToLetters(index));
+                Assert.Equal(index, ExcelUtils.ToIndex(letters));
+            }
+        }
+
+        [Fact]
+        public void UnescapeHtml_DecodesAnEscapedAmpersandOnce()
+        {
+            Assert.Equal("&lt; &#65; <A\"", "&amp;lt; &amp;#65; &LT;&#65;&quot;".UnescapeHtml());
+        }
+
+        [Fact]
+        public void FindFile_TheFirstFolderInTheListWins()
+        {
+            string roaming = (string)FileTagReplacer.GetDefaultSpecialFolders()[FileTagReplacer.UserRoamingAppData];
+            string current = Directory.GetCurrentDirectory(), name = "OpenExcelTests_" + Guid.NewGuid().ToString("N") + ".txt";
+            string other = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + ".d")).FullName;
+            Directory.CreateDirectory(roaming);
+            File.WriteAllText(Path.Combine(roaming, name), "");
+            File.WriteAllText(Path.Combine(other, name), "");
+            Directory.SetCurrentDirectory(other);
+            try
+            {
+                Assert.Equal(Path.Combine(roaming, name), FileUtil.FindFile(new[] { "missing.txt", name }).FullName);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+                File.Delete(Path.Combine(roaming, name));
+            }
+        }
+
+        [Fact]
+        public void LogFile_KeepsWhatItQueuedUntilTheFileCanBeWritten()
+        {
+            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "OpenExcelTests_" + Guid.NewGuid().ToString("N"))).FullName, "log.txt");
+            Directory.CreateDirectory(path);
+            var log = new LogFile(path);
+            log.log("first line");
+            System.Threading.Thread.Sleep(1200); // a retry fails meanwhile
+            Directory.Delete(path);
+            log.log("second line");
+
+            string text = "";
+            for (int i = 0; i < 50 && !text.Contains("second line"); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                text = File.Exists(path) ? File.ReadAllText(path) : "";
+            }
+            Assert.Contains("first line", text);
+            Assert.True(text.IndexOf("first line") < text.IndexOf("second line"));
+        }
     }
 }
