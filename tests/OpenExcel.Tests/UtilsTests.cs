@@ -18,6 +18,11 @@ namespace OpenExcel.Tests
             throw new InvalidOperationException("nothing was thrown");
         }
 
+        static string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "OpenExcelTests_" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
         [Fact]
         public void GetAllMessages_UnknownException_HasEveryMessageAndTheTrace()
         {
@@ -67,7 +72,7 @@ namespace OpenExcel.Tests
         public void GetSpecialFolders_OnlyExistingFolders_InKeyOrder()
         {
             string temp = Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
-            string other = Directory.CreateDirectory(Path.Combine(temp, "OpenExcelTests_" + Guid.NewGuid().ToString("N"))).FullName;
+            string other = NewFolder();
             var ht = new Hashtable { { "Temp", temp }, { "Missing", Path.Combine(other, "missing") }, { "Alpha", other }, { "Empty", "" } };
 
             var folders = new FileTagReplacer(ht).GetSpecialFolders<SpecialFolder>();
@@ -116,7 +121,7 @@ namespace OpenExcel.Tests
         {
             string roaming = (string)FileTagReplacer.GetDefaultSpecialFolders()[FileTagReplacer.UserRoamingAppData];
             string current = Directory.GetCurrentDirectory(), name = "OpenExcelTests_" + Guid.NewGuid().ToString("N") + ".txt";
-            string other = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), name + ".d")).FullName;
+            string other = NewFolder();
             Directory.CreateDirectory(roaming);
             File.WriteAllText(Path.Combine(roaming, name), "");
             File.WriteAllText(Path.Combine(other, name), "");
@@ -135,7 +140,7 @@ namespace OpenExcel.Tests
         [Fact]
         public void LogFile_KeepsWhatItQueuedUntilTheFileCanBeWritten()
         {
-            string path = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "OpenExcelTests_" + Guid.NewGuid().ToString("N"))).FullName, "log.txt");
+            string path = Path.Combine(NewFolder(), "log.txt");
             Directory.CreateDirectory(path);
             var log = new LogFile(path);
             log.log("first line");
