@@ -55,7 +55,7 @@ namespace Quarelix.Core.IO
             if (i >= 0)
             {
                 int j = folder.LastIndexOfAny(seps, i);
-                dir = folder.Substring(0, j);
+                dir = j < 0 ? "." : folder.Substring(0, j);
                 pattern = folder.Substring(j + 1);
             }
             else
@@ -252,6 +252,8 @@ namespace Quarelix.Core.IO
                         common = p1parts[i];
                         if (common.EndsWith(":")) common = common + "\\";
                     }
+                    else if (common.Trim('\\', '/').Length == 0)
+                        common += Path.DirectorySeparatorChar + p1parts[i]; // keeps the leading separators of a network or rooted path
                     else
                         common = Path.Combine(common, p1parts[i]);
                 }

@@ -68,7 +68,7 @@ namespace Quarelix.Core.IO
                     continue;
 
                 string path = (string)de.Value;
-                if (filename.StartsWith(path, StringComparison.InvariantCultureIgnoreCase))
+                if (!string.IsNullOrEmpty(path) && filename.StartsWith(path, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return "<" + de.Key + ">" + filename.Substring(path.Length);
                 }
@@ -78,7 +78,7 @@ namespace Quarelix.Core.IO
 
         public FileInfo ReplaceCustomFormat(string filename, int startAt)
         {
-            if (filename.IndexOf("*") < 0)
+            if (filename.IndexOf("*") == filename.LastIndexOf("*")) // no format between two '*'
                 return new FileInfo(filename);
 
             int startOf_ = filename.IndexOf("*");

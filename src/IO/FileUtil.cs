@@ -40,9 +40,9 @@ namespace Quarelix.Core.IO
                         return tmpFolder;
                     }
                 }
-                catch 
+                catch (IOException) when (Directory.Exists(tempRootFolder))
                 { 
-                    // try it again
+                    // a file of that name is in the way: try it again
                 }
             }
         }

@@ -12,11 +12,16 @@ namespace Quarelix.Core.IO
             string lpIconPath,
             out ushort lpiIcon);
 
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         public static Icon ExtractAssociatedIcon(string filePath)
         {
             ushort index;
             IntPtr handle = ExtractAssociatedIcon(IntPtr.Zero, filePath, out index);
-            Icon icon = Icon.FromHandle(handle);
+            // FromHandle does not own the handle: keep a copy and destroy the handle
+            Icon icon = (Icon)Icon.FromHandle(handle).Clone();
+            DestroyIcon(handle);
             return icon;
         }
     }

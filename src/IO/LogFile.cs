@@ -39,7 +39,7 @@ namespace Quarelix.Core.IO
         public LogFile(string filename)
         {
             FileInfo file = null;
-            if (filename.IndexOf(':') >= 0 || filename.StartsWith(@"\\"))
+            if (filename?.IndexOf(':') >= 0 || filename?.StartsWith(@"\\") == true)
                 file = new FileInfo(filename);
             else
             {

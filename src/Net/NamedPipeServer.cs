@@ -82,7 +82,7 @@ namespace Quarelix.Core.Net
 
 		private static String stopCommand = null;
 
-		private static Hashtable htGUID = new Hashtable();
+		private static Hashtable htGUID = Hashtable.Synchronized(new Hashtable());
 
 		private class CompositeObject
 		{
@@ -174,7 +174,8 @@ namespace Quarelix.Core.Net
 					if (pipeServer.IsConnected)
 					{
 						pipeServer.Disconnect();
-						pipeServer.Dispose();
+						if (!co.listen)
+							pipeServer.Dispose();
 					}
 				}
 			}

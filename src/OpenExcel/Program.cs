@@ -116,9 +116,10 @@ namespace OpenExcel
 
 							if (process.HasExited)
 							{
-								// then we must have had an error trying to start, so read the error and exit
+								// then we must have had an error trying to start, so read the error, log it and exit
 								string err = process.StandardError.ReadToEnd();
 								int exitCode = ProcessEx.ExitCode(process, 1000);
+								LogFileEx.LogText(logFile, "The listener exited at startup with code " + exitCode + ".", err);
 								return exitCode;
 							}
 						}
@@ -219,18 +220,23 @@ namespace OpenExcel
 							co.thread = System.Threading.Thread.CurrentThread;
 							form.BeginInvoke((System.Action<object>)(o =>
 							{
-								DialogResult dr = MessageBox2.Show(form, sb.ToString(), Application.ProductName,
-									MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1,
-									args.CloseSeconds * 1000);
-								co.Cancel = dr == DialogResult.Cancel;
-
-								co.thread.Interrupt();
+								try
+								{
+									DialogResult dr = MessageBox2.Show(form, sb.ToString(), Application.ProductName,
+										MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1,
+										args.CloseSeconds * 1000);
+									co.Cancel = dr == DialogResult.Cancel;
+								}
+								finally
+								{
+									co.thread.Interrupt();
+								}
 							}), co);
 
-							// wait for timeout or error
+							// wait until the box is closed: by the user, by its timeout or by an error
 							try
 							{
-								System.Threading.Thread.Sleep(args.CloseSeconds * 1000 + 100);
+								System.Threading.Thread.Sleep(Timeout.Infinite);
 							}
 							catch {}
 						}
@@ -279,7 +285,13 @@ namespace OpenExcel
 				if ((args.CloseSeconds > 0 || excelCreated) && !co.Cancel)
 				{
 					foreach (Workbook wb in workbooks)
-						wb.Close(false);
+					{
+						try
+						{
+							wb.Close(false);
+						}
+						catch {} // the user or Excel closed it already
+					}
 
 					if (excelCreated)
 					{

@@ -388,6 +388,9 @@ namespace Quarelix.Core.UI
 
         [DllImport("user32.dll")]
         static extern int GetWindowText(IntPtr hWnd, StringBuilder text, int maxLength);
+
+        [DllImport("user32.dll")]
+        static extern int GetDlgCtrlID(IntPtr hWnd);
         #endregion
 
         private class MData
@@ -458,21 +461,24 @@ namespace Quarelix.Core.UI
 
                 timer.Elapsed += (source, e) =>
                 {
-                    if ((DateTime.UtcNow - utcNow).TotalMilliseconds > md.TimeoutMillis)
+                    if (!IsDialog(hwnd))
+                        timer.Dispose(); // the box is closed already
+                    else if ((DateTime.UtcNow - utcNow).TotalMilliseconds > md.TimeoutMillis)
                     {
-                        const uint WM_CLOSE = 0x10;
+                        const uint WM_COMMAND = 0x111;
+                        var id = (IntPtr)GetDlgCtrlID(md._hDefaultButton);
 
                         md.MessageTimedOut = true;
 
                         // disable the timer
                         timer.Dispose();
 
-                        // send WM_CLOSE
+                        // press the default button: a box without a Cancel button ignores WM_CLOSE
                         var control = md.control;
                         if (control != null && control.InvokeRequired)
-                            control.BeginInvoke((System.Action)(() => SendMessage(hwnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero)));
+                            control.BeginInvoke((System.Action)(() => SendMessage(hwnd, WM_COMMAND, id, md._hDefaultButton)));
                         else
-                            SendMessage(hwnd, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                            SendMessage(hwnd, WM_COMMAND, id, md._hDefaultButton);
                     }
                     else
                     {
@@ -590,7 +596,7 @@ namespace Quarelix.Core.UI
                     {
                         for (int ix2 = 0; ix2 < windows.Count; ix2++)
                         {
-                            string s = buttonText[ix2];
+                            string s = ix2 < buttonText.Length ? buttonText[ix2] : GetWindowTitle(windows[ix2]);
                             if (md.TimeoutMillis > 0 && windows[ix2] == md._hDefaultButton)
                             {
                                 md.defaultButtonText = s;

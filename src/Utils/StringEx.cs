@@ -769,8 +769,10 @@ namespace Quarelix.Core.Utils
                     sb.Append(s.Substring(pos, index - pos));
                     string entity = s.Substring(index + 2, i - (index + 2));
 
-                    char ch = (char)int.Parse(entity);
-                    sb.Append(ch);
+                    // a code point above U+FFFF takes two chars; one that is no code point is copied through
+                    int code;
+                    bool valid = int.TryParse(entity, out code) && code <= 0x10FFFF && (code < 0xD800 || code > 0xDFFF);
+                    sb.Append(valid ? char.ConvertFromUtf32(code) : "&#" + entity + ";");
                 }
                 else
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Quarelix.Core.Interop.Excel;
 using Quarelix.Core.IO;
@@ -130,6 +131,38 @@ namespace OpenExcel.Tests
                 Assert.Equal(0, exitCode);
                 Assert.Contains("Excel: Open " + one + " ", output);
                 Assert.Contains("Excel: Open " + two + " ", output);
+            }
+        }
+
+        [Fact]
+        public void ShowCountDown_TheListenerWaitsForTheBox_AndCancelKeepsTheWorkbooksOpen()
+        {
+            string a = NewFile("a.csv");
+            var excel = new Excel();
+            OpenExcelForm form = null;
+            var shown = new ManualResetEvent(false);
+            var ui = new Thread(() => { form = new OpenExcelForm(excel, false); form.Shown += (s, e) => shown.Set(); Application.Run(form); });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            shown.WaitOne();
+            using (var listener = new OpenExcelListener(form, excel, null))
+            {
+                int exitCode = -99;
+                string output = null;
+                var request = new Thread(() => output = Send(listener, out exitCode, out string message, "-File:" + a, "-CloseSeconds:1", "-ShowCountDown"));
+                request.Start();
+
+                // the user32 stand-in does not close the box at its timeout, so the box is still up after CloseSeconds
+                Thread.Sleep(2000);
+                form.Invoke((Action)(() => Application.OpenForms.Cast<Form>().Single(f => f != form)
+                    .Controls.OfType<Button>().Single(b => b.Text == "Cancel").PerformClick()));
+                request.Join();
+                form.Invoke((Action)Application.ExitThread);
+                ui.Join();
+
+                Assert.Equal(0, exitCode);
+                Assert.Contains("Excel: Open " + a, output);
+                Assert.DoesNotContain("Excel: Close", output);
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Quarelix.Core.IO;
 using Quarelix.Core.Utils;
@@ -82,6 +83,33 @@ namespace OpenExcel.Tests
         }
 
         [Fact]
+        public void RevertPath_AFolderWithNoPathTagsNothing()
+        {
+            string temp = Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
+            var replacer = new FileTagReplacer(new Hashtable { { "Temp", temp }, { "Empty", "" } });
+
+            Assert.Equal("<Temp>" + Path.DirectorySeparatorChar + "a.txt", replacer.RevertPath(Path.Combine(temp, "a.txt")));
+            Assert.Equal("/elsewhere/a.txt", replacer.RevertPath("/elsewhere/a.txt"));
+        }
+
+        [Fact]
+        public void GetCommonSubpath_KeepsTheLeadingSeparatorsOfANetworkPath()
+        {
+            string server = new string(Path.DirectorySeparatorChar, 2) + "server";
+            Assert.Equal(Path.Combine(server, "share"), DirUtil.GetCommonSubpath(@"\\server\share\a\x.csv", @"\\server\share\b", false));
+        }
+
+        [Fact]
+        public void CreateRandomTempFolder_ReportsARootThatCannotBeMade()
+        {
+            string file = Path.Combine(NewFolder(), "file.txt");
+            File.WriteAllText(file, "");
+
+            var create = Task.Run(() => FileUtil.CreateRandomTempFolder(Path.Combine(file, "temp")));
+            Assert.Throws<AggregateException>(() => create.Wait(5000));
+        }
+
+        [Fact]
         public void ToString_ReplacesTheTagsOfTheDefaultLogPath()
         {
             string path = FileUtil.toString(@"<LocalAppDataRoot>\<Company>\<ExeName>\<ExeName>_<yyyyMMdd>_log.txt", new DateTime(2026, 12, 18));
@@ -114,6 +142,12 @@ namespace OpenExcel.Tests
         public void UnescapeHtml_DecodesAnEscapedAmpersandOnce()
         {
             Assert.Equal("&lt; &#65; <A\"", "&amp;lt; &amp;#65; &LT;&#65;&quot;".UnescapeHtml());
+        }
+
+        [Fact]
+        public void UnescapeHtml_DecodesCodePointsAboveFFFF_AndCopiesThroughWhatIsNoCodePoint()
+        {
+            Assert.Equal("\U0001F600 &#99999999999; &#55296;", "&#128512; &#99999999999; &#55296;".UnescapeHtml());
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace Quarelix.Core.Interop.Excel
             {
                 if (_chartObject == null)
                     return null;
-                if (chartObject == null)
+                if (chartObject == null || chartObject.IsDisposed)
                     chartObject = new ChartObject(_chartObject, xl);
                 return chartObject;
             }
@@ -352,6 +352,11 @@ namespace Quarelix.Core.Interop.Excel
             {
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(_chartObject);
                 _chartObject = null;
+            }
+            if (chartObject != null)
+            {
+                chartObject.Dispose();
+                chartObject = null;
             }
             if (chartTitle != null)
             {

@@ -88,7 +88,7 @@ namespace Quarelix.Core.Interop.Excel
         {
             get
             {
-                if (font == null)
+                if (font == null || font.IsDisposed)
                 {
                     object o = xl.Get(obj, "Font");
                     font = new Font(o, xl);

@@ -51,7 +51,7 @@ namespace Quarelix.Core.Interop.Excel
 
     public string Version
     {
-      get { return Convert.ToDouble(Get<object>(app, "Version")).ToString("r"); }
+      get { return Convert.ToDouble(Get<object>(app, "Version"), System.Globalization.CultureInfo.InvariantCulture).ToString("r"); }
     }
     
     public Window ActiveWindow
