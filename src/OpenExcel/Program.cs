@@ -319,12 +319,12 @@ namespace OpenExcel
 		{
 			// If there is a timeout, then NamedPipClientStream will wait for timeout * [ baseTimeout=20000 or connectionTimeoutDelay=250 ] to resolve.
 			// See https://referencesource.microsoft.com/#system.core/System/IO/Pipes/NamedPipeClientStream.cs,8263442fc7062e70,references
-			int timeout = 0;
-			string res = "";
+			int exitCode = 0;
+			string message = "";
 			bool result;
 			try
 			{
-				NamedPipeServer.SendArgsToNamedPipeServerAndWaitForResult("", false, out timeout, out res, 100);
+				NamedPipeServer.SendArgsToNamedPipeServerAndWaitForResult("", false, out exitCode, out message, 100);
 				result = true;
 			}
 			catch
