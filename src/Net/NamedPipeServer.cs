@@ -50,12 +50,12 @@ namespace Quarelix.Core.Net
 			stopCommand = "StopPipeServer" + invariantServerName;
 
 			NamedPipeServer.listener = listener;
-			co.pipeServer = new NamedPipeServerStream(invariantServerName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.None, 0, 0, CreatePipeSecurity());
+			state.pipeServer = new NamedPipeServerStream(invariantServerName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.None, 0, 0, CreatePipeSecurity());
 
 			thread = new Thread(new ParameterizedThreadStart(StartPipeServerThread));
 			thread.Name = "NamedPipeServer.StartServer";
 			thread.IsBackground = true;
-			thread.Start(co);
+			thread.Start(state);
 
 			IsStarted = true;
 		}
@@ -64,7 +64,7 @@ namespace Quarelix.Core.Net
 		{
 			String invariantServerName = GetInvariantServerName();
 
-			co.listen = false;
+			state.listen = false;
 			using ( NamedPipeClientStream clientPipe = new NamedPipeClientStream(".", invariantServerName, PipeDirection.InOut, PipeOptions.None))
 			{
 				clientPipe.Connect(1000);
@@ -84,24 +84,24 @@ namespace Quarelix.Core.Net
 
 		private static Hashtable htGUID = Hashtable.Synchronized(new Hashtable());
 
-		private class CompositeObject
+		private class ServerState
 		{
 			public NamedPipeServerStream pipeServer;
 			public bool listen = true;
 		}
-		private static CompositeObject co = new CompositeObject();
+		private static ServerState state = new ServerState();
 		private static Thread thread = null;
 		public static bool IsStarted = false;
 		private static int ErrorCount = 0;
 
 		private static void StartPipeServerThread(object obj)
 		{
-			CompositeObject co = (CompositeObject)obj;
-			NamedPipeServerStream pipeServer = co.pipeServer;
+			ServerState state = (ServerState)obj;
+			NamedPipeServerStream pipeServer = state.pipeServer;
 			StreamReader sr = new StreamReader(pipeServer);
 			StreamWriter sw = new StreamWriter(pipeServer);
 
-			while (co.listen)
+			while (state.listen)
 			{
 				try
 				{
@@ -133,7 +133,7 @@ namespace Quarelix.Core.Net
 					}
 					catch
 					{
-						if (co.listen)
+						if (state.listen)
 						{
 							if (ErrorCount >= 3)
 							{
@@ -162,26 +162,26 @@ namespace Quarelix.Core.Net
 						break;
 					}
 
-					CompositeObject2 co2 = new CompositeObject2();
-					co2.guid = guid;
-					co2.CommandLineArgs = args;					
-					co2.args = (String.IsNullOrEmpty(args) ? new String[]{} : CSVParser.parse(args, ' ', '"')[0]);
+					Request request = new Request();
+					request.guid = guid;
+					request.CommandLineArgs = args;					
+					request.args = (String.IsNullOrEmpty(args) ? new String[]{} : CSVParser.parse(args, ' ', '"')[0]);
 
-					new Thread(new ParameterizedThreadStart(Run)){ Name = "NamedPipeServer.StartPipeServerThread", IsBackground=true}.Start(co2);
+					new Thread(new ParameterizedThreadStart(Run)){ Name = "NamedPipeServer.StartPipeServerThread", IsBackground=true}.Start(request);
 				}
 				finally
 				{
 					if (pipeServer.IsConnected)
 					{
 						pipeServer.Disconnect();
-						if (!co.listen)
+						if (!state.listen)
 							pipeServer.Dispose();
 					}
 				}
 			}
 		}
 
-		private class CompositeObject2
+		private class Request
 		{
 			public String guid, CommandLineArgs;
 			public String[] args;
@@ -189,13 +189,13 @@ namespace Quarelix.Core.Net
 
 		private static void Run(object obj)
 		{
-			CompositeObject2 co2 = (CompositeObject2)obj;
+			Request request = (Request)obj;
 			int exitCode = 0;
 			String message = null;
 			
 			try
 			{
-				listener.MessageReceived(co2.args, out exitCode, out message);
+				listener.MessageReceived(request.args, out exitCode, out message);
 			}
 			catch (Exception e)
 			{
@@ -205,9 +205,9 @@ namespace Quarelix.Core.Net
 
 			try
 			{
-				using (NamedPipeClientStream clientPipe = new NamedPipeClientStream(".", co2.guid, PipeDirection.Out, PipeOptions.None))
+				using (NamedPipeClientStream clientPipe = new NamedPipeClientStream(".", request.guid, PipeDirection.Out, PipeOptions.None))
 				{		
-					htGUID.Remove(co2.guid);
+					htGUID.Remove(request.guid);
 					
 					if (!clientPipe.IsConnected)
 						clientPipe.Connect(10000);
