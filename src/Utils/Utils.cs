@@ -32,14 +32,14 @@ public static class CLArgs
   public static T ParseArgs<T>(string[] args) where T : class,new()
   {
     string commandLineArguments = null;
-    T args2 = CLArgs.ParseArgs<T>(args, out commandLineArguments);
-    if (args2 is CommandLineArgs)
+    T parsed = CLArgs.ParseArgs<T>(args, out commandLineArguments);
+    if (parsed is CommandLineArgs)
     {
-      CommandLineArgs args3 = args2 as CommandLineArgs;
-      args3.CommandLineArguments = commandLineArguments;
-      args3.Validate();
+      CommandLineArgs cla = parsed as CommandLineArgs;
+      cla.CommandLineArguments = commandLineArguments;
+      cla.Validate();
     }
-    return args2;
+    return parsed;
   }
 
   public static bool PrintUsageRequired(string[] args)
@@ -214,11 +214,11 @@ public static class CLArgs
         // Rebuilds a printable command line: inner quotes are doubled, and a token is wrapped in
         // quotes if it contains a space or quote. For example, the token say "hi" becomes "say
         // ""hi""".
-        string arg2 = args[i].Replace("\"", "\"\"");
-        if (arg2.IndexOf(' ') >= 0 || arg2.IndexOf('"') >= 0)
-          sb.Append('"').Append(arg2).Append('"');
+        string escapedArg = args[i].Replace("\"", "\"\"");
+        if (escapedArg.IndexOf(' ') >= 0 || escapedArg.IndexOf('"') >= 0)
+          sb.Append('"').Append(escapedArg).Append('"');
         else
-          sb.Append(arg2);
+          sb.Append(escapedArg);
 
         // All leading dashes are removed and the name ends at the first colon. For example,
         // "--Out:c:\x" gives name Out and value c:\x. A token without a colon gets an empty value.
@@ -262,8 +262,6 @@ public static class CLArgs
       {
         var entries = (List<ArgEntry>)mi2Entries[mi];
 
-        MemberInfo mi2 = entries[0].Member;
-
         // Removes the required set that contains the name used, which marks the member as supplied
         // whichever alias appeared.
         Hashtable htc = null;
@@ -278,12 +276,12 @@ public static class CLArgs
           requiredProps.Remove(htc);
 
         Type mtype;
-        if (mi2 is PropertyInfo)
-          mtype = ((PropertyInfo)mi2).PropertyType;
+        if (mi is PropertyInfo)
+          mtype = ((PropertyInfo)mi).PropertyType;
         else
-          mtype = ((FieldInfo)mi2).FieldType;
+          mtype = ((FieldInfo)mi).FieldType;
 
-        ArgAttribute argAttr = mi2.GetCustomAttributes(typeof(ArgAttribute), true)[0] as ArgAttribute;
+        ArgAttribute argAttr = mi.GetCustomAttributes(typeof(ArgAttribute), true)[0] as ArgAttribute;
 
         bool isArray = false;
 
@@ -298,7 +296,7 @@ public static class CLArgs
           // Element values are trimmed unless the element type is Nullable<>.
           bool trimTextValues = !isNullable;
 
-          var textValues2 = new List<string>();
+          var textValueList = new List<string>();
           int valuesIndex = 0;
           foreach (ArgEntry e in entries)
           {
@@ -306,24 +304,24 @@ public static class CLArgs
             // slice of the flat textValues list came from this entry, e.g. "-x:1,2 -x:3" gives
             // slices 0–1 and 2, assuming the delimiter is a comma.
             string[] arr = StringEx.SplitAndTrim(e.TextValue, trimTextValues, delim);
-            textValues2.AddRange(arr);
+            textValueList.AddRange(arr);
             e.StartIndex = valuesIndex;
             e.Length = arr.Length;
             valuesIndex += arr.Length;
           }
-          textValues = textValues2.ToArray();
+          textValues = textValueList.ToArray();
         }
         else
         {
-          var textValues2 = new List<string>();
+          var textValueList = new List<string>();
           for (int i = 0; i < entries.Count; i++)
           {
             var e = entries[i];
             e.StartIndex = i;
             e.Length = 1;
-            textValues2.Add(e.TextValue);
+            textValueList.Add(e.TextValue);
           }
-          textValues = textValues2.ToArray();
+          textValues = textValueList.ToArray();
         }
 
         // Nullable<> element types are unwrapped below so parsing uses the underlying type. An
@@ -343,13 +341,13 @@ public static class CLArgs
 
           if (mtype.IsValueType)
           {
-            object val3 = null;
+            object value = null;
 
             if (mtype == typeof(DateTime))
             {
               if (textValue.Length == 0 && isNullable2)
               {
-                val3 = null;
+                value = null;
               }
               else
               {
@@ -365,19 +363,19 @@ public static class CLArgs
                   DateTime dt;
                   if (DateTime.TryParseExact(textValue, df, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
                   {
-                    val3 = dt;
+                    value = dt;
                     break;
                   }
                 }
 
-                if (val3 == null)
+                if (value == null)
                   throw new ArgumentException("Date must be in one of the following formats: " + dfsb);
               }
             }
             else if (textValue.Length == 0 && mtype == typeof(bool))
             {
               // A bare switch such as "-Verbose" sets a bool or bool? member to true.
-              val3 = true;
+              value = true;
             }
             else if (mtype.IsEnum)
             {
@@ -388,11 +386,11 @@ public static class CLArgs
                 // names are compared.
                 if (String.Compare(enumName, textValue, true) == 0)
                 {
-                  val3 = n;
+                  value = n;
                   break;
                 }
               }
-              if (val3 == null)
+              if (value == null)
                 throw new ArgumentException(StringEx.Format2(
                   "Argument {0} must be one of the following values: {1}", argName1, String.Join(", ", Enum.GetNames(mtype))));
             }
@@ -400,32 +398,32 @@ public static class CLArgs
             {
               // Any other value type is converted through its public static Parse(string), found
               // by reflection. Exceptions thrown by it are wrapped by the outer catch.
-              MethodInfo mi3 = null;
-              MethodInfo[] mis2 = mtype.GetMethods(BindingFlags.Static | BindingFlags.Public);
-              foreach (MethodInfo mi4 in mis2)
+              MethodInfo parseMethod = null;
+              MethodInfo[] methods = mtype.GetMethods(BindingFlags.Static | BindingFlags.Public);
+              foreach (MethodInfo method in methods)
               {
-                if (mi4.Name != "Parse")
+                if (method.Name != "Parse")
                   continue;
 
-                ParameterInfo[] pis = mi4.GetParameters();
+                ParameterInfo[] pis = method.GetParameters();
                 if (pis.Length == 1 && pis[0].ParameterType == typeof(string))
                 {
-                  mi3 = mi4;
+                  parseMethod = method;
                   break;
                 }
               }
-              if (mi3 == null)
+              if (parseMethod == null)
                 throw new ArgumentException("Could not find 'Parse' method for value type: " + mtype.Name);
 
               if (textValue.Length == 0 && isNullable2)
               {
-                val3 = null;
+                value = null;
               }
               else
-                val3 = mi3.Invoke(null, new string[] { textValue }); ;
+                value = parseMethod.Invoke(null, new string[] { textValue });
             }
 
-            valuesAry.SetValue(val3, j);
+            valuesAry.SetValue(value, j);
           }
           else if (mtype == typeof(string))
           {
@@ -464,8 +462,8 @@ public static class CLArgs
 
         // A non-array member receives only the first parsed value, so with "-n:1 -n:2" the member
         // becomes 1, although both texts must still parse.
-        object val2 = isArray ? (object)valuesAry : valuesAry.GetValue(0);
-        CLArgs.SetValue(mi2, obj, val2);
+        object memberValue = isArray ? (object)valuesAry : valuesAry.GetValue(0);
+        CLArgs.SetValue(mi, obj, memberValue);
       }
     }
     catch (Exception e)
@@ -488,8 +486,8 @@ public static class CLArgs
     commandLineArguments = sb.ToString();
     if (obj is CommandLineArgs)
     {
-      CommandLineArgs args3 = obj as CommandLineArgs;
-      args3.ArgEntries = argEntries;
+      CommandLineArgs cla = obj as CommandLineArgs;
+      cla.ArgEntries = argEntries;
     }
     return obj;
   }
