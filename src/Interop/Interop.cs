@@ -30,8 +30,7 @@ namespace Quarelix.Core.Interop
             Type et = typeof(T);
             if (et.IsEnum)
                 ret = Convert.ToInt32(ret);
-            T t = (T)ret;
-            return t;
+            return (T)ret;
         }
 
         internal void Set(object obj, String property, params object[] values)

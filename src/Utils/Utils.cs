@@ -567,30 +567,30 @@ public static class ExcelUtils
 
   public static string IntToString(int value, char[] baseChars)
   {
-    int baseChars2 = baseChars.Length;
+    int radix = baseChars.Length;
 
     // The first loop counts the digits so the buffer can be filled from the right. The do-while
     // makes zero produce one digit, the first character. The value must not be negative.
     int count = 0;
-    int i2 = value;
+    int rest = value;
     do
     {
       count++;
-      i2 /= baseChars2;
+      rest /= radix;
     }
-    while (i2 > 0);
+    while (rest > 0);
 
-    char[] sb = new char[count];
+    char[] digits = new char[count];
 
-    int j = sb.Length;
+    int j = digits.Length;
     do
     {
-      sb[--j] = baseChars[value % baseChars2];
-      value /= baseChars2;
+      digits[--j] = baseChars[value % radix];
+      value /= radix;
     }
     while (value > 0);
 
-    return new string(sb);
+    return new string(digits);
   }
 
   /// <summary>
@@ -615,22 +615,21 @@ public static class ExcelUtils
     int result = 0;
     int mult = 1;
 
-    int baseChars2 = baseChars.Length;
+    int radix = baseChars.Length;
 
     for (int i = letters.Length - 1; i >= 0; i--)
     {
       char c = letters[i];
 
       int j = 0;
-      for ( ; j < baseChars2; j++)
+      for ( ; j < radix; j++)
       {
         if (baseChars[j] == c)
           break;
       }
 
-      int result2 = mult * j;
-      result += result2;
-      mult *= baseChars2;
+      result += mult * j;
+      mult *= radix;
     }
     return result;
   }
@@ -659,16 +658,14 @@ public static class ProcessEx
   /// </summary>
   public static int ExitCode(this Process p, int timeoutMillis = 1000)
   {
-    DateTime? firstCheck;
-    firstCheck = null;
+    DateTime? firstCheck = null;
     int sleep = 5;
 
     while (true)
     {
       try
       {
-        int c = p.ExitCode;
-        return c;
+        return p.ExitCode;
       }
       catch
       {

@@ -89,8 +89,7 @@ namespace Quarelix.Core.Interop.Excel
     {
       get
       {
-        object o = Get(app, "Path");
-        return (string)o;
+        return (string)Get(app, "Path");
       }
     }
 
