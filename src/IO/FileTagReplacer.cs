@@ -317,7 +317,7 @@ namespace Quarelix.Core.IO
                 if (sf == Environment.SpecialFolder.CommonApplicationData) key = "ProgramDataRoot";
                 else if (sf == Environment.SpecialFolder.LocalApplicationData) key = "LocalAppDataRoot";
                 else if (sf == Environment.SpecialFolder.ApplicationData) key = "AppDataRoot";
-                else if (sf == Environment.SpecialFolder.Personal || sf == Environment.SpecialFolder.Personal) key = "Documents";
+                else if (sf == Environment.SpecialFolder.Personal || sf == Environment.SpecialFolder.MyDocuments) key = "Documents";
                 else if (sf == Environment.SpecialFolder.MyMusic) key = "Music";
                 else if (sf == Environment.SpecialFolder.MyPictures) key = "Pictures";
                 else key = "" + sf;

@@ -51,18 +51,18 @@ namespace Quarelix.Core.UI
 			else
 				r = f.Bounds;
 
-			bool needToMoveMove = false;
+			bool needToMove = false;
 
 			// first time called for this window
 			if (htForms[f] == null)
 			{
 				htForms[f] = f;
-				f.Disposed += (object param0, EventArgs param1) =>
+				f.Disposed += (sender, e) =>
 					{
 						htForms.Remove(f);
 					};
 				// this is required when a window was moved off screen
-				needToMoveMove = f.Location == Point.Empty;
+				needToMove = f.Location == Point.Empty;
 			}
 			else
 			{
@@ -78,12 +78,12 @@ namespace Quarelix.Core.UI
 						else
 							r2 = parent.Bounds;
 
-						needToMoveMove = ScreenUtils.MostOverlap(r) != ScreenUtils.MostOverlap(r2);
+						needToMove = ScreenUtils.MostOverlap(r) != ScreenUtils.MostOverlap(r2);
 					}
 				}
 			}
 
-			if (needToMoveMove || !ScreenUtils.IsOnScreen(r, .6))
+			if (needToMove || !ScreenUtils.IsOnScreen(r, .6))
 			{
 				Form parent = f.Owner;
 

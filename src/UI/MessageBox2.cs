@@ -807,7 +807,7 @@ namespace Quarelix.Core.UI
         private static void CenterOn(IntPtr hChildWnd, Rectangle recParent)
         {
             RECT r = new RECT();
-            bool b = GetWindowRect(hChildWnd, ref r);
+            GetWindowRect(hChildWnd, ref r);
             int childWidth = r.Width;
             int childHeight = r.Height;
             Point pt = new Point();
